@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using Java.Net;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -140,6 +139,116 @@ public class AepsBIOMATRICKYC
     public CardnumberORUID cardnumberORUID { get; set; }
     public string requestRemarks { get; set; }
 }
+public class BiometricAuthkyc : AepsBIOMATRICKYC
+{
+    public BiometricAuthkyc(string merchantid, string merchantkey, string methodname, string retailedid, string latitude, string longitude, string primaryKeyId, string encodeFPTxnId, CaptureResponse captureResponse, CardnumberORUID cardnumberORUID, string requestRemarks)
+    {
+        this.merchantid = merchantid;
+        this.merchantkey = merchantkey;
+        this.methodname = methodname;
+        this.retailedid = retailedid;
+        this.latitude = latitude;
+        this.longitude = longitude;
+        this.primaryKeyId = primaryKeyId;
+        this.encodeFPTxnId = encodeFPTxnId;
+        this.captureResponse = captureResponse;
+        this.cardnumberORUID = cardnumberORUID;
+        this.requestRemarks = requestRemarks;
+    }
+}
+public class CaptureResponse
+{
+}
+public class credopayload : CaptureResponse
+{
+}
+public class CardnumberORUID
+{
+    public string adhaarNumber { get; set; }
+    public int indicatorforUID { get; set; }
+    public string nationalBankIdentificationNumber { get; set; }
+}
+public class hardwaredata : CardnumberORUID
+{
+    public hardwaredata(string adhaarNumber, int indicatorforUID, string nationalBankIdentificationNumber)
+    {
+        this.adhaarNumber = adhaarNumber;
+        this.indicatorforUID = indicatorforUID;
+        this.nationalBankIdentificationNumber = nationalBankIdentificationNumber;
+    }
+}
+public class banklistaepskyc
+{
+    public banklistaepskyc(string merchantid, string merchantkey, string methodname)
+    {
+        this.merchantid = merchantid;
+        this.merchantkey = merchantkey;
+        this.methodname = methodname;
+    }
+    public string merchantid { get; set; }
+    public string merchantkey { get; set; }
+    public string methodname { get; set; }
+}
+public class Sendotpkyc : banklistaepskyc
+{
+    public Sendotpkyc(string merchantid, string merchantkey, string methodname, string retailedid, string latitude, string longitude) : base(merchantid, merchantkey, methodname)
+    {
+        this.retailedid = retailedid;
+        this.latitude = latitude;
+        this.longitude = longitude;
+    }
+    public string retailedid { get; set; }
+    public string latitude { get; set; }
+    public string longitude { get; set; }
+}
+public class checkforAEPSkyc : Sendotpkyc
+{
+    public checkforAEPSkyc(string merchantid, string merchantkey, string methodname, string returnurl, string retailedid, string latitude, string longitude) : base(merchantid, merchantkey, methodname, retailedid, latitude, longitude)
+    {
+        this.returnurl = returnurl;
+    }
+    public string returnurl { get; set; }
+}
+public class Resendotpkyc : Sendotpkyc
+{
+    public Resendotpkyc(string merchantid, string merchantkey, string methodname, string retailedid, string latitude, string longitude, string primaryKeyId, string encodeFPTxnId) : base(merchantid, merchantkey, methodname, retailedid, latitude, longitude)
+    {
+        this.primaryKeyId = primaryKeyId;
+        this.encodeFPTxnId = encodeFPTxnId;
+    }
+    public string primaryKeyId { get; set; }
+    public string encodeFPTxnId { get; set; }
+}
+public class Submitotpkyc : Resendotpkyc
+{
+    public Submitotpkyc(string merchantid, string merchantkey, string methodname, string retailedid, string latitude, string longitude, string primaryKeyId, string encodeFPTxnId, string otp) : base(merchantid, merchantkey, methodname, retailedid, latitude, longitude, primaryKeyId, encodeFPTxnId)
+    {
+        this.otp = otp;
+    }
+    public string otp { get; set; }
+}
+public class authaepskyc
+{
+    public authaepskyc(string userid, string mobileno, string password, string email, string memberid, string name, string baseurl, string companylogo)
+    {
+        this.userid = userid;
+        this.mobileno = mobileno;
+        this.password = password;
+        this.email = email;
+        this.memberid = memberid;
+        this.name = name;
+        this.baseurl = baseurl;
+        this.companylogo = companylogo;
+    }
+    public string userid { get; set; }
+    public string mobileno { get; set; }
+    public string password { get; set; }
+    public string email { get; set; }
+    public string memberid { get; set; }
+    public string name { get; set; }
+    public string baseurl { get; set; }
+    public string companylogo { get; set; }
+}
 /// <summary>
 /// Each new MySession starts with every property null except the two fixed URLs, so values set on
 /// one instance are not seen by the next new MySession().
@@ -222,6 +331,6 @@ public class MySession
     /// Every GET in APIController is built from this field, and LoadCompany also sends it as the
     /// domain name.
     /// </summary>
-    public string baseurl = "https://paysite.example";
-    public string aepsurl = "https://rechargesite.example/api/Aeps_V3.aspx";
+    public string baseurl = Environment.GetEnvironmentVariable("PAYSITE_URL") ?? "https://paysite.example";
+    public string aepsurl = Environment.GetEnvironmentVariable("AEPS_URL") ?? "https://rechargesite.example/api/Aeps_V3.aspx";
 }

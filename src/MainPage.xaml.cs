@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using Newtonsoft.Json.Linq;
 using System.Web;
-using Java.Lang;
 using App2.Controller;
 using System.Net.Sockets;
 using System.Linq;

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using System;
 using Xamarin.Forms.Xaml;
 using Android.Graphics;
-using Android.Media;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using ZXing;

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
 using Xamarin.Essentials;
-using ZXing.Mobile;
 using System.Threading.Tasks;
 
 namespace App2

@@ -1,0 +1,23 @@
+using Xunit;
+
+namespace App2.Tests
+{
+    public class StartUpTests : AppTest
+    {
+        [Fact]
+        public void CompanyInfoLeadsToLoginWithTheLogo()
+        {
+            var screen = Start();
+
+            Assert.StartsWith("== Login\nimglogo: " + Server + "/images/logo.png\n", screen);
+        }
+
+        [Fact]
+        public void ServerDownLeavesTheLoadingPage()
+        {
+            Set("PAYSITE_URL", "http://127.0.0.1:9");
+
+            Assert.Equal("== MainPage\nmColorLabel: Please wait while loading data ....\n", Start());
+        }
+    }
+}
