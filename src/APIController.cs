@@ -9,8 +9,7 @@ public static class APIController
 {
     /// <summary>
     /// Builds a GET to New_Android.aspx on the session base URL; the url argument is ignored.
-    /// method and data are appended raw, not URL-escaped, so JSON data containing &amp; or #
-    /// changes the query the server sees.
+    /// data is URL-escaped, so JSON data containing &amp; or # reaches the server whole.
     /// </summary>
     public async static Task<string> CallAPI_newAndroid(string url,string method,string data)
     {
@@ -18,7 +17,7 @@ public static class APIController
         // "[]" is returned on a non-success status or any exception, so callers cannot tell a
         // failure from an empty result list.
         string jsonresult = "[]";
-        string callurl = ses.baseurl + "/api/New_Android.aspx?method=" + method + "&data=" + data;
+        string callurl = ses.baseurl + "/api/New_Android.aspx?method=" + method + "&data=" + Uri.EscapeDataString(data);
         try
         {
             // The callback accepts only certificates with no policy errors, the same outcome as
