@@ -33,6 +33,8 @@ namespace App2.Tests
             Set("DEVICE_LOCATION", "28.61,77.20");
             Set("DEVICE_PHOTO", null);
             Set("DEVICE_CAMERA", null);
+            lock (console)
+                printed.GetStringBuilder().Clear();
         }
 
         protected static void Set(string name, string value) => Environment.SetEnvironmentVariable(name, value);
@@ -41,8 +43,6 @@ namespace App2.Tests
         protected string Start()
         {
             phone?.Do("quit");
-            lock (console)
-                printed.GetStringBuilder().Clear();
             phone = Looper.Start(() => new App());
             return phone.Do("");
         }
@@ -56,7 +56,10 @@ namespace App2.Tests
 
         protected string Do(string command) => phone.Do(command);
 
-        /// <summary>What the phone printed since the start: alerts, opened links.</summary>
+        /// <summary>The screen of the portal at a page of the server.</summary>
+        protected static string Portal(string path) => "== cyWeb\n_webview: " + Server + path + "\n";
+
+        /// <summary>What the phone printed in this test: alerts, opened links.</summary>
         protected string Printed
         {
             get
