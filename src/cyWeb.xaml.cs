@@ -85,6 +85,7 @@ namespace App2
                 else if (_t1.ToLower().EndsWith("/root/member/aeps.aspx"))
                 {
                     Application.Current.MainPage = new AEPSKYC(_mysession);
+                    return;
                 }
                 else if (_t1.ToLower().Contains("scan_qr_pay.aspx?app=open"))
                 {
@@ -107,8 +108,9 @@ namespace App2
                     }
                 }
                 
-                // Every URL that gets past the logout branch is recorded, even those cancelled and
-                // handed to the device. OnBackButtonPressed and the next cyWeb rely on this value.
+                // Every URL that gets past the logout and AEPS branches is recorded, even those
+                // cancelled and handed to the device. OnBackButtonPressed and the next cyWeb rely on
+                // this value.
                 _mysession.Curenturl = _t1;
             }
         }
