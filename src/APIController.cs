@@ -249,7 +249,7 @@ public class authaepskyc
     public string companylogo { get; set; }
 }
 /// <summary>
-/// Each new MySession starts with every property null except the two fixed URLs, so values set on
+/// Each new MySession starts with every property null except the two URLs, so values set on
 /// one instance are not seen by the next new MySession().
 /// </summary>
 public class MySession
