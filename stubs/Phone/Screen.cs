@@ -23,7 +23,7 @@ namespace Phone
         static readonly List<WebRenderer> webViews = new List<WebRenderer>();
         static Page shown;
 
-        static Screen() => MessagingCenter.Subscribe<Page, AlertArguments>(webViews, Page.AlertSignalName, (page, alert) =>
+        static Screen() => MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Screen), Page.AlertSignalName, (page, alert) =>
         {
             Console.WriteLine("! " + alert.Title + ": " + alert.Message);
             alert.SetResult(true);
