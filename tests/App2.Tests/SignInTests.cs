@@ -76,7 +76,7 @@ namespace App2.Tests
         public void ForgotPasswordAndBackToStartUp()
         {
             Start();
-            Assert.Equal("== cyWeb\n_webview: " + Server + "/root/Member/ForgotPassword.aspx\n", Do("tap btnforgotpassword"));
+            Assert.Equal(Portal("/root/Member/ForgotPassword.aspx"), Do("tap btnforgotpassword"));
             Assert.StartsWith("== Login", Do("back"));
         }
 
@@ -84,7 +84,7 @@ namespace App2.Tests
         public void NewRegistrationAndBackToStartUp()
         {
             Start();
-            Assert.Equal("== cyWeb\n_webview: " + Server + "/registration.aspx\n", Do("tap btnnewregistration"));
+            Assert.Equal(Portal("/registration.aspx"), Do("tap btnnewregistration"));
             Assert.StartsWith("== Login", Do("back"));
         }
     }
