@@ -72,6 +72,7 @@ namespace Phone
         /// <summary>For tests: runs one command as typed on the text screen, waits until idle, returns the screen.</summary>
         public string Do(string command)
         {
+            crash?.Throw(); // a crashed app runs no more commands
             lock (queue)
             {
                 idle.Reset();
