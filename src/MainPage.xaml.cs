@@ -25,7 +25,7 @@ namespace App2
             InitializeComponent();
 
             string ip = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName()).AddressList
-              .FirstOrDefault(x => x.AddressFamily == AddressFamily.InterNetwork).ToString();
+              .FirstOrDefault(x => x.AddressFamily == AddressFamily.InterNetwork)?.ToString();
             _mysession.ip = ip;
 
             Loadcompanyinfo();
@@ -66,7 +66,7 @@ namespace App2
         public async void loadsession()
         {
             string savedsesssion = await SecureStorage.GetAsync("oauth_Login");
-            _lc.GetCurrentLocationAsync(_mysession);
+            await _lc.GetCurrentLocationAsync(_mysession);
 
             // A missing or empty saved session always goes to Login.
             if (savedsesssion != null && savedsesssion != "")
@@ -89,7 +89,7 @@ namespace App2
 
                         // Request body holds the credentials, the device IP, "longitude,latitude"
                         // and the company id.
-                        string myloginstr = "{\"u\":\"" + _mysession.userid + "\",\"p\":\"" + _mysession.password + "\",\"ip\":\"" + _mysession.ip + "\",\"longlat\":\"" + _mysession.longlat + "\",\"companyid\":\"" + _mysession.companyid + "\"}";
+                        string myloginstr = JsonConvert.SerializeObject(new { u = _mysession.userid, p = _mysession.password, ip = _mysession.ip, longlat = _mysession.longlat, companyid = _mysession.companyid });
                         
                         string result = await APIController.CallAPI_newAndroid(_mysession.baseurl,"encript", myloginstr);
                         // An empty reply sends the user to Login.
@@ -133,6 +133,7 @@ namespace App2
                 }
                 catch (System.Exception ex)
                 {
+                    Application.Current.MainPage = (new Login(_mysession));
                 }
             }
             else

@@ -60,7 +60,7 @@ namespace App2.Tests
         [Fact]
         public void NotOnBoardOpensOnBoardingAndLeadsBackToThePortal()
         {
-            Assert.Equal("== AEPSKYC\n_webview: " + Server + "/AEPS/Onboarding.aspx?memberid=PP1003\n", Aeps("9000000001", "welcome", "PP1003"));
+            Assert.Equal("== AEPSKYC\n_webview: " + Server + "/AEPS/Onboarding.aspx?memberid=PP1003\n", Aeps("9000000001", "say \"welcome\\", "PP1003"));
             Assert.Contains("! Alert: AEPS onboarding not done", Printed);
             Assert.Equal(Portal("/root/member/services.aspx"), Do("go " + Server + "/root/member/aeps.aspx?isapp=true"));
             Do("go " + Server + "/root/member/aeps.aspx");

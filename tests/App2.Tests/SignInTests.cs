@@ -69,7 +69,11 @@ namespace App2.Tests
         {
             Assert.NotEmpty(PortalAtToken(SignedIn()));
 
+            Assert.NotEmpty(PortalAtToken(SignedIn("9000000001", "say \"welcome\\", "PP1003")));
+
             Assert.StartsWith("== Login", SignedIn(password: "changed"));
+            SecureStorage.SetAsync("oauth_Login", "not a session");
+            Assert.StartsWith("== Login", Start());
         }
 
         [Fact]
