@@ -95,8 +95,7 @@ namespace App2
                             // overwrites it.
                             await SecureStorage.SetAsync("oauth_Login", JsonConvert.SerializeObject(loginnew));
                             // Redirectmethod is async void and is not awaited, so a failure there
-                            // cannot reach this catch. Its own catch shows nothing when an
-                            // exception is thrown.
+                            // cannot reach this catch. Its own catch shows the same message.
                             Redirectmethod();
                         }
                         else
@@ -167,6 +166,7 @@ namespace App2
             }
             catch (Exception ex)
             {
+                DisplayAlert("Unable to Login", "Something went wrong", "OK");
             }
 
 
@@ -193,8 +193,7 @@ namespace App2
         }
 
         /// <summary>
-        /// Unlike callapi, this method has no try/catch, so a bad response or a failed call throws
-        /// from an async void handler.
+        /// As in callapi, a bad response or a failed call ends in "Something went wrong".
         /// </summary>
         private async void Button_Verifyotp_Clicked(object sender, EventArgs e)
         {
@@ -205,44 +204,51 @@ namespace App2
             }
 
 
-            // Reuses the number and password still held in the login fields, so the code request
-            // must come from the same screen instance that got status "2". The code is sent
-            // untrimmed even though the length test trims it.
-            var postData = new { u = txtmobileno.Text, p = txtmobilepass.Text, ip = _mysession.ip, longlat = _mysession.longlat, otp = txtmobileotp.Text,UniqueId = "",login="APP" };
-            string responsetext = await APIController.CallAPI_newAndroid(_mysession.baseurl, "login_via_otp", JsonConvert.SerializeObject(postData));
-            if (responsetext != "")
+            try
             {
-                JObject joresponse = JObject.Parse(responsetext);
-                if (joresponse["status"].ToString() == "1")
+                // Reuses the number and password still held in the login fields, so the code request
+                // must come from the same screen instance that got status "2". The code is sent
+                // untrimmed even though the length test trims it.
+                var postData = new { u = txtmobileno.Text, p = txtmobilepass.Text, ip = _mysession.ip, longlat = _mysession.longlat, otp = txtmobileotp.Text,UniqueId = "",login="APP" };
+                string responsetext = await APIController.CallAPI_newAndroid(_mysession.baseurl, "login_via_otp", JsonConvert.SerializeObject(postData));
+                if (responsetext != "")
                 {
-                    if (joresponse["data"] != null)
+                    JObject joresponse = JObject.Parse(responsetext);
+                    if (joresponse["status"].ToString() == "1")
                     {
-                        _mysession.userid = txtmobileno.Text;
-                        _mysession.password = txtmobilepass.Text;
-                        _mysession.memberid = joresponse["data"][0]["memberid"].ToString();
-                        _mysession.email = joresponse["data"][0]["email"].ToString();
-                        _mysession.name = joresponse["data"][0]["firstname"].ToString() + " " + joresponse["data"][0]["lastname"].ToString();
+                        if (joresponse["data"] != null)
+                        {
+                            _mysession.userid = txtmobileno.Text;
+                            _mysession.password = txtmobilepass.Text;
+                            _mysession.memberid = joresponse["data"][0]["memberid"].ToString();
+                            _mysession.email = joresponse["data"][0]["email"].ToString();
+                            _mysession.name = joresponse["data"][0]["firstname"].ToString() + " " + joresponse["data"][0]["lastname"].ToString();
 
-                        var loginnew = new { userid = _mysession.userid, password = _mysession.password, memberid = _mysession.memberid, email = _mysession.email, name = _mysession.name };
-                        await SecureStorage.SetAsync("oauth_Login", JsonConvert.SerializeObject(loginnew));
-                        Redirectmethod();
+                            var loginnew = new { userid = _mysession.userid, password = _mysession.password, memberid = _mysession.memberid, email = _mysession.email, name = _mysession.name };
+                            await SecureStorage.SetAsync("oauth_Login", JsonConvert.SerializeObject(loginnew));
+                            Redirectmethod();
+                        }
+                        else
+                        {
+                            DisplayAlert("Unable to Login", joresponse["message"].ToString(), "OK");
+                        }
+                    }
+                    else if (joresponse["status"].ToString() == "2")
+                    {
+                        userotp.IsVisible = true;
+                        userlogin.IsVisible = false;
                     }
                     else
                     {
                         DisplayAlert("Unable to Login", joresponse["message"].ToString(), "OK");
                     }
                 }
-                else if (joresponse["status"].ToString() == "2")
-                {
-                    userotp.IsVisible = true;
-                    userlogin.IsVisible = false;
-                }
                 else
                 {
-                    DisplayAlert("Unable to Login", joresponse["message"].ToString(), "OK");
+                    DisplayAlert("Unable to Login", "Something went wrong", "OK");
                 }
             }
-            else
+            catch (Exception ex)
             {
                 DisplayAlert("Unable to Login", "Something went wrong", "OK");
             }

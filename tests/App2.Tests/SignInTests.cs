@@ -61,6 +61,10 @@ namespace App2.Tests
             Assert.Contains("! Unable to Login: Invalid OTP", Printed);
 
             Do("type txtmobileotp 135790");
+            Set("PAYSITE_URL", "http://127.0.0.1:9");
+            Do("tap Button_Verifyotp");
+            Assert.Contains("! Unable to Login: Something went wrong", Printed);
+            Set("PAYSITE_URL", Server);
             Assert.NotEmpty(PortalAtToken(Do("tap Button_Verifyotp")));
         }
 
