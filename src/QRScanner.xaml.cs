@@ -47,7 +47,8 @@ namespace App2
 
         private void redirectUrl(string urltext)
         {
-            Uri uri = new Uri(urltext);
+            if (!Uri.TryCreate(urltext, UriKind.Absolute, out Uri uri))
+                return;
             string uid = HttpUtility.ParseQueryString(uri.Query).Get("pa");
             // Also kept in the app properties. OnAppearing clears this value.
             App.Current.Properties["UID"] = uid;

@@ -95,7 +95,7 @@ namespace App2
                 {
                 }
                 else if(_t1.ToLower().StartsWith("whatsapp://") || _t1.ToLower().StartsWith("intent://") || _t1.ToLower().StartsWith("upi://") || _t1.ToLower().StartsWith("paytm://") || 
-                    _t1.ToLower().StartsWith("tez://") || _t1.ToLower().StartsWith("sms://") || _t1.ToLower().StartsWith("mailto://") || _t1.ToLower().StartsWith("tel://") || 
+                    _t1.ToLower().StartsWith("tez://") || _t1.ToLower().StartsWith("sms:") || _t1.ToLower().StartsWith("mailto:") || _t1.ToLower().StartsWith("tel:") || 
                     _t1.ToLower().StartsWith("phonepay://"))
                 {
                     try

@@ -26,6 +26,8 @@ namespace App2.Tests
             AssertPrinted("open: " + Server + "/root/receiptprint.aspx?e=42");
             Assert.Equal(start, Do("go upi://pay?pa=shop@bank"));
             AssertPrinted("open: upi://pay?pa=shop@bank");
+            Assert.Equal(start, Do("go tel:+911234567890"));
+            AssertPrinted("open: tel:+911234567890");
             Assert.StartsWith("== QRScanner", Do("go " + Server + "/root/member/scan_qr_pay.aspx?app=open"));
         }
 
@@ -54,7 +56,9 @@ namespace App2.Tests
         [Fact]
         public void ScannedCodeOpensThePayment()
         {
-            Assert.Equal("== QRScanner\nzxing: scanning\nbtnimageupload: [Upload Image]\n", Scanner());
+            var scanner = Scanner();
+            Assert.Equal("== QRScanner\nzxing: scanning\nbtnimageupload: [Upload Image]\n", scanner);
+            Assert.Equal(scanner, Do("scan shop@bank"));
             Assert.Equal(Portal(Payment), Do("scan upi://pay?pa=shop@bank&pn=Shop"));
         }
 
