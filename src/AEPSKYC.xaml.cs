@@ -323,13 +323,13 @@ namespace App2
                     var longlat = _mysession.longlat.Split(',');
                     if(cmbox.SelectedIndex > 0)
                     {
-                        if(txtAadharnumber.Text.Trim().Length == 12)
+                        if((txtAadharnumber.Text ?? "").Trim().Length == 12)
                         {
                             var bankcode = banklist[cmbox.SelectedIndex].id;
                             var devicetype = cmboxdevies.SelectedItem.ToString();
                             try
                             {
-                                var jsondata = new BiometricAuthkyc(apiid, merchantkey, "BIOMATRICKYC", _mysession.memberid, longlat[1], longlat[0], lblprimaryKeyId.Text, lblencodeFPTxnId.Text,new credopayload(),new hardwaredata(txtAadharnumber.Text,0,bankcode),"aadhar kyc");
+                                var jsondata = new BiometricAuthkyc(apiid, merchantkey, "BIOMATRICKYC", _mysession.memberid, longlat[1], longlat[0], lblprimaryKeyId.Text, lblencodeFPTxnId.Text,new credopayload(),new hardwaredata(txtAadharnumber.Text.Trim(),0,bankcode),"aadhar kyc");
                                 MessagingCenter.Send(this, "allowFingerPrint", JsonConvert.SerializeObject(jsondata));
                             }
                             catch (Exception wss)
@@ -393,11 +393,12 @@ namespace App2
             {
                 if(jobb["data"] != null)
                 {
-                    Convert.ToBoolean(jobb["data"]["status"]);
-
-                    var lstobj = (List<_bank_items>)jobb["data"]["data"].ToObject<List<_bank_items>>();
-                    banklist = new ObservableCollection<_bank_items>(lstobj);
-                    cmbox.ItemsSource = banklist;
+                    if (Convert.ToBoolean(jobb["data"]["status"]))
+                    {
+                        var lstobj = (List<_bank_items>)jobb["data"]["data"].ToObject<List<_bank_items>>();
+                        banklist = new ObservableCollection<_bank_items>(lstobj);
+                        cmbox.ItemsSource = banklist;
+                    }
                 }
             }
         }

@@ -33,7 +33,7 @@ namespace App2.Controller
 				{
 					// Stored longitude first, as in "77.2,28.6". On failure longlat is left
 					// unchanged and false is returned.
-					_mysession.longlat = location.Longitude.ToString() + "," + location.Latitude.ToString();
+					_mysession.longlat = location.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + location.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
 					return true;
 				}
 			}
