@@ -326,7 +326,7 @@ namespace App2
                         if((txtAadharnumber.Text ?? "").Trim().Length == 12)
                         {
                             var bankcode = banklist[cmbox.SelectedIndex].id;
-                            var devicetype = cmboxdevies.SelectedItem.ToString();
+                            var devicetype = cmboxdevies.SelectedItem?.ToString();
                             try
                             {
                                 var jsondata = new BiometricAuthkyc(apiid, merchantkey, "BIOMATRICKYC", _mysession.memberid, longlat[1], longlat[0], lblprimaryKeyId.Text, lblencodeFPTxnId.Text,new credopayload(),new hardwaredata(txtAadharnumber.Text.Trim(),0,bankcode),"aadhar kyc");

@@ -149,7 +149,7 @@ namespace App2
         }
         protected override bool OnBackButtonPressed()
         {
-            Shell.Current.Navigation.PopAsync();
+            Shell.Current?.Navigation.PopAsync();
             return true;
         }
 

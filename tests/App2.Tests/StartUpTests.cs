@@ -17,7 +17,9 @@ namespace App2.Tests
         {
             Set("PAYSITE_URL", "http://127.0.0.1:9");
 
-            Assert.Equal("== MainPage\nmColorLabel: Please wait while loading data ....\n", Start());
+            var loading = Start();
+            Assert.Equal("== MainPage\nmColorLabel: Please wait while loading data ....\n", loading);
+            Assert.Equal(loading, Do("back"));
         }
     }
 }
