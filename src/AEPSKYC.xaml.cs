@@ -47,21 +47,21 @@ namespace App2
                     var longlat = _mysession.longlat.Split(',');
                     txtmemberid.Text = _mysession.memberid;
                     var aepskyc = new checkforAEPSkyc(apiid, merchantkey, "AEPS", _mysession.baseurl + "/root/member/aeps.aspx?isapp=true", _mysession.memberid, longlat[1], longlat[0]);
-                    string responsevariable213 = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(aepskyc));
-                    var jobb = JObject.Parse(responsevariable213);
-                    if (jobb["statuscode"].ToString() == "TXN")
+                    string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(aepskyc));
+                    var joresponse = JObject.Parse(responsetext);
+                    if (joresponse["statuscode"].ToString() == "TXN")
                     {
-                        var msg = jobb["data"]["statusmessage"].ToString();
-                        var status = jobb["data"]["status"].ToString();
+                        var msg = joresponse["data"]["statusmessage"].ToString();
+                        var status = joresponse["data"]["status"].ToString();
                         if (status =="0")
                         {
                             await DisplayAlert("Alert", msg, "OK");
                             _webview.IsVisible = true;
-                            var url = jobb["data"]["Redirect_Url"].ToString();
+                            var url = joresponse["data"]["Redirect_Url"].ToString();
                             try
                             {
                                 _webview.Source = url;
-                            }catch(Exception ke)
+                            }catch(Exception)
                             {
 
                             }
@@ -85,11 +85,11 @@ namespace App2
                             lblKYCStatus2.Text = "KYC Status: " + msg;
                         }
                     }
-                    if (jobb["statuscode"].ToString() == "ERR")
+                    if (joresponse["statuscode"].ToString() == "ERR")
                     {
-                        if (jobb["data"] != null)
+                        if (joresponse["data"] != null)
                         {
-                            await DisplayAlert("Alert",jobb["data"].ToString(), "OK");
+                            await DisplayAlert("Alert",joresponse["data"].ToString(), "OK");
                             return;
                         }
                     }
@@ -98,9 +98,9 @@ namespace App2
                 {
                     await DisplayAlert("Alert","Location not enabled", "OK");
                 }
-            }catch(Exception ie)
+            }catch(Exception ex)
             {
-                await DisplayAlert("Alert",ie.Message, "OK");
+                await DisplayAlert("Alert",ex.Message, "OK");
             }
         }
             
@@ -158,19 +158,19 @@ namespace App2
                 {
                     var longlat = _mysession.longlat.Split(',');
                     var jsondata = new Sendotpkyc(apiid, merchantkey, "SENDOTP", _mysession.memberid, longlat[1], longlat[0]);
-                    string responsevariable213 = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(jsondata));
-                    var jobb = JObject.Parse(responsevariable213);
-                    if (jobb["statuscode"].ToString() == "TXN")
+                    string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(jsondata));
+                    var joresponse = JObject.Parse(responsetext);
+                    if (joresponse["statuscode"].ToString() == "TXN")
                     {
-                        if (jobb["data"] != null)
+                        if (joresponse["data"] != null)
                         {
-                             var status = Convert.ToBoolean(jobb["data"]["status"].ToString());
+                             var status = Convert.ToBoolean(joresponse["data"]["status"].ToString());
                             if (status)
                             {
-                                if(jobb["data"]["data"] != null)
+                                if(joresponse["data"]["data"] != null)
                                 {
-                                    var primaryKeyId = jobb["data"]["data"]["primaryKeyId"].ToString();
-                                    var encodeFPTxnId = jobb["data"]["data"]["encodeFPTxnId"].ToString();
+                                    var primaryKeyId = joresponse["data"]["data"]["primaryKeyId"].ToString();
+                                    var encodeFPTxnId = joresponse["data"]["data"]["encodeFPTxnId"].ToString();
                                     lblencodeFPTxnId.Text = encodeFPTxnId;
                                     lblprimaryKeyId.Text = primaryKeyId;
                                     frmKYCSENDOTP.IsVisible = btnSendOTP.IsVisible = btnReSendOTP.IsVisible = false;
@@ -185,7 +185,7 @@ namespace App2
                             }
                             else
                             {
-                                await DisplayAlert("Alert", jobb["data"]["message"].ToString(), "OK");
+                                await DisplayAlert("Alert", joresponse["data"]["message"].ToString(), "OK");
                             }
                         }
                         else
@@ -193,16 +193,16 @@ namespace App2
                             await DisplayAlert("Alert", "Something went wrong in Send otp", "OK");
                         }
                     }
-                    if (jobb["statuscode"].ToString() =="ERR")
+                    if (joresponse["statuscode"].ToString() =="ERR")
                     {
-                        if (jobb["data"] != null)
+                        if (joresponse["data"] != null)
                         {
-                            await DisplayAlert("Alert",jobb["data"]["message"].ToString(), "OK");
+                            await DisplayAlert("Alert",joresponse["data"]["message"].ToString(), "OK");
                         }
                     }
-                }catch(Exception pee)
+                }catch(Exception ex)
                 {
-                    await DisplayAlert("Alert",pee.Message, "OK");
+                    await DisplayAlert("Alert",ex.Message, "OK");
                 }
             }
             else
@@ -216,19 +216,19 @@ namespace App2
             {
                 var longlat = _mysession.longlat.Split(',');
                 var jsondata = new Resendotpkyc(apiid, merchantkey, "RESENDOTP", _mysession.memberid, longlat[1], longlat[0],lblprimaryKeyId.Text,lblencodeFPTxnId.Text);
-                string responsevariable213 = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(jsondata));
-                var jobb = JObject.Parse(responsevariable213);
-                if (jobb["statuscode"].ToString() == "TXN")
+                string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(jsondata));
+                var joresponse = JObject.Parse(responsetext);
+                if (joresponse["statuscode"].ToString() == "TXN")
                 {
-                    if (jobb["data"] != null)
+                    if (joresponse["data"] != null)
                     {
-                        var status = Convert.ToBoolean(jobb["data"]["status"].ToString());
+                        var status = Convert.ToBoolean(joresponse["data"]["status"].ToString());
                         if (status)
                         {
-                            if (jobb["data"]["data"] != null)
+                            if (joresponse["data"]["data"] != null)
                             {
-                                var primaryKeyId = jobb["data"]["data"]["primaryKeyId"].ToString();
-                                var encodeFPTxnId = jobb["data"]["data"]["encodeFPTxnId"].ToString();
+                                var primaryKeyId = joresponse["data"]["data"]["primaryKeyId"].ToString();
+                                var encodeFPTxnId = joresponse["data"]["data"]["encodeFPTxnId"].ToString();
                                 lblencodeFPTxnId.Text = encodeFPTxnId;
                                 lblprimaryKeyId.Text = primaryKeyId;
                                 btnReSendOTP.IsVisible = false;
@@ -237,7 +237,7 @@ namespace App2
                         }
                         else
                         {
-                            await DisplayAlert("Alert", jobb["data"]["message"].ToString(), "OK");
+                            await DisplayAlert("Alert", joresponse["data"]["message"].ToString(), "OK");
                         }
                     }
                     else
@@ -245,16 +245,16 @@ namespace App2
                         await DisplayAlert("Alert", "Something went wrong in Send otp", "OK");
                     }
                 }
-                if (jobb["statuscode"].ToString() == "ERR")
+                if (joresponse["statuscode"].ToString() == "ERR")
                 {
-                    if (jobb["data"] != null)
+                    if (joresponse["data"] != null)
                     {
-                        await DisplayAlert("Alert",jobb["data"]["message"].ToString(), "OK");
+                        await DisplayAlert("Alert",joresponse["data"]["message"].ToString(), "OK");
                     }
                 }
-            }catch(Exception tre)
+            }catch(Exception ex)
             {
-                await DisplayAlert("Alert",tre.Message, "OK");
+                await DisplayAlert("Alert",ex.Message, "OK");
             }
         }
         private async void btnOTPVerify_Clicked(object sender, EventArgs e)
@@ -266,26 +266,26 @@ namespace App2
                 {
                     var longlat = _mysession.longlat.Split(',');
                     var jsondata = new Submitotpkyc(apiid, merchantkey, "SUBMITOTP", _mysession.memberid, longlat[1], longlat[0], lblprimaryKeyId.Text, lblencodeFPTxnId.Text,txtOTP.Text);
-                    string responsevariable213 = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(jsondata));
-                    var jobb = JObject.Parse(responsevariable213);
-                    if (jobb["statuscode"].ToString() == "TXN")
+                    string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(jsondata));
+                    var joresponse = JObject.Parse(responsetext);
+                    if (joresponse["statuscode"].ToString() == "TXN")
                     {
-                        if (jobb["data"] != null)
+                        if (joresponse["data"] != null)
                         {
-                            var status = Convert.ToBoolean(jobb["data"]["status"].ToString());
+                            var status = Convert.ToBoolean(joresponse["data"]["status"].ToString());
                             if (status)
                             {
-                                if (jobb["data"]["data"] != null)
+                                if (joresponse["data"]["data"] != null)
                                 {
-                                    var primaryKeyId = jobb["data"]["data"]["primaryKeyId"].ToString();
-                                    var encodeFPTxnId = jobb["data"]["data"]["encodeFPTxnId"].ToString();
+                                    var primaryKeyId = joresponse["data"]["data"]["primaryKeyId"].ToString();
+                                    var encodeFPTxnId = joresponse["data"]["data"]["encodeFPTxnId"].ToString();
                                     await DisplayAlert("Alert","Kindly do kyc via web only ", "OK");
                                     
                                 }
                             }
                             else
                             {
-                                await DisplayAlert("Alert", jobb["data"]["message"].ToString(), "OK");
+                                await DisplayAlert("Alert", joresponse["data"]["message"].ToString(), "OK");
                             }
                         }
                         else
@@ -293,17 +293,17 @@ namespace App2
                             await DisplayAlert("Alert", "Something went wrong in Send otp", "OK");
                         }
                     }
-                    if (jobb["statuscode"].ToString() == "ERR")
+                    if (joresponse["statuscode"].ToString() == "ERR")
                     {
-                        if (jobb["data"] != null)
+                        if (joresponse["data"] != null)
                         {
-                            await DisplayAlert("Alert",jobb["data"]["message"].ToString(), "OK");
+                            await DisplayAlert("Alert",joresponse["data"]["message"].ToString(), "OK");
                         }
                     }
                 }
-                catch (Exception wss)
+                catch (Exception ex)
                 {
-                    await DisplayAlert("Alert",wss.Message, "OK");
+                    await DisplayAlert("Alert",ex.Message, "OK");
                 }
             }else
             {
@@ -326,15 +326,15 @@ namespace App2
                         if((txtAadharnumber.Text ?? "").Trim().Length == 12)
                         {
                             var bankcode = banklist[cmbox.SelectedIndex].id;
-                            var devicetype = cmboxdevies.SelectedItem?.ToString();
+                            var devicetype = cmboxdevices.SelectedItem?.ToString();
                             try
                             {
                                 var jsondata = new BiometricAuthkyc(apiid, merchantkey, "BIOMATRICKYC", _mysession.memberid, longlat[1], longlat[0], lblprimaryKeyId.Text, lblencodeFPTxnId.Text,new credopayload(),new hardwaredata(txtAadharnumber.Text.Trim(),0,bankcode),"aadhar kyc");
                                 MessagingCenter.Send(this, "allowFingerPrint", JsonConvert.SerializeObject(jsondata));
                             }
-                            catch (Exception wss)
+                            catch (Exception ex)
                             {
-                                await DisplayAlert("error", wss.Message, "OK");
+                                await DisplayAlert("error", ex.Message, "OK");
                             }
                         }
                         else
@@ -360,7 +360,7 @@ namespace App2
 
         private async Task<bool> CheckDevice()
         {
-            bool isDeviceAvilable = false;
+            bool isDeviceAvailable = false;
             var usbManager = (Android.Hardware.Usb.UsbManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.UsbService);
             var deviceList = usbManager.DeviceList;
             if (deviceList == null || deviceList.Count <= 0)
@@ -369,9 +369,9 @@ namespace App2
             }
             else
             {
-                isDeviceAvilable = true;
+                isDeviceAvailable = true;
             }
-            return isDeviceAvilable;
+            return isDeviceAvailable;
         }
         private void Picker_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -387,15 +387,15 @@ namespace App2
         public async Task bind_banklist()
         {
             var banklistaepskyc = new banklistaepskyc(apiid, merchantkey, "GETBANK");
-            string responsevariable213 = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(banklistaepskyc));
-            var jobb = JObject.Parse(responsevariable213);
-            if (jobb["statuscode"].ToString() =="TXN")
+            string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(banklistaepskyc));
+            var joresponse = JObject.Parse(responsetext);
+            if (joresponse["statuscode"].ToString() =="TXN")
             {
-                if(jobb["data"] != null)
+                if(joresponse["data"] != null)
                 {
-                    if (Convert.ToBoolean(jobb["data"]["status"]))
+                    if (Convert.ToBoolean(joresponse["data"]["status"]))
                     {
-                        var lstobj = (List<_bank_items>)jobb["data"]["data"].ToObject<List<_bank_items>>();
+                        var lstobj = joresponse["data"]["data"].ToObject<List<_bank_items>>();
                         banklist = new ObservableCollection<_bank_items>(lstobj);
                         cmbox.ItemsSource = banklist;
                     }
@@ -408,10 +408,10 @@ namespace App2
         
         private void btnsdkdownload_Clicked(object sender, EventArgs e)
         {
-            var jsondata = "https://payportal.example/aepsSDK/aeps_app.apk";
+            var sdkurl = "https://payportal.example/aepsSDK/aeps_app.apk";
             _ = Task.Run(async () =>
             {
-                await Launcher.OpenAsync(jsondata);
+                await Launcher.OpenAsync(sdkurl);
 
             });
         }
@@ -419,7 +419,6 @@ namespace App2
         {
             try
             {
-                var baseUrl = _mysession.baseurl;
                 var jsondata = JsonConvert.SerializeObject(
                     new authaepskyc(
                      _mysession.userid,
@@ -428,7 +427,7 @@ namespace App2
                      _mysession.email,
                      _mysession.memberid,
                      _mysession.name,
-                     baseUrl,
+                     _mysession.baseurl,
                      _mysession.compnayLogo
                     )
                 );
@@ -448,11 +447,11 @@ namespace App2
 
                     });
                 }
-                catch (Exception ry)
+                catch (Exception)
                 {
                 }
             }
-            catch (Exception yyy)
+            catch (Exception)
             {
             }
         }
