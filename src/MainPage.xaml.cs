@@ -40,14 +40,14 @@ namespace App2
             try
             {
                 string sresult = await APIController.LoadCompany();
-                JObject ob1 = JObject.Parse(sresult);
+                JObject joresponse = JObject.Parse(sresult);
                 // Only the first element of data is read. Any status other than "1" leaves the
                 // session as it was, and loadsession is never called.
-                if (((object)ob1["status"]).ToString() == "1" && (object)ob1["data"] != null)
+                if (joresponse["status"].ToString() == "1" && joresponse["data"] != null)
                 {
-                    _mysession.compnayLogo = ((object)ob1["data"][0]["CompanyLogo"]).ToString();
-                    _mysession.companyid = ((object)ob1["data"][0]["cid"]).ToString();
-                    _mysession.starturl = ((object)ob1["data"][0]["redirecturl"]).ToString();
+                    _mysession.companyLogo = joresponse["data"][0]["CompanyLogo"].ToString();
+                    _mysession.companyid = joresponse["data"][0]["cid"].ToString();
+                    _mysession.starturl = joresponse["data"][0]["redirecturl"].ToString();
                     // Runs only after companyid and starturl are set, because both the sign-in
                     // request and the portal URL use them.
                     loadsession();
@@ -65,27 +65,27 @@ namespace App2
 
         public async void loadsession()
         {
-            string savedsesssion = await SecureStorage.GetAsync("oauth_Login");
+            string savedsession = await SecureStorage.GetAsync("oauth_Login");
             await _lc.GetCurrentLocationAsync(_mysession);
 
             // A missing or empty saved session always goes to Login.
-            if (savedsesssion != null && savedsesssion != "")
+            if (savedsession != null && savedsession != "")
             {
                 try
                 {
-                    JObject sessiondata_json = JObject.Parse(savedsesssion);
+                    JObject sessiondata_json = JObject.Parse(savedsession);
 
                     // Auto sign-in requires userid and password to be present and non-empty.
                     if (sessiondata_json["userid"] != null &&
                         sessiondata_json["password"] != null &&
-                        ((object)sessiondata_json["userid"]).ToString() != "" &&
-                        ((object)sessiondata_json["password"]).ToString() != "")
+                        sessiondata_json["userid"].ToString() != "" &&
+                        sessiondata_json["password"].ToString() != "")
                     {
-                        _mysession.userid = ((object)sessiondata_json["userid"]).ToString();
-                        _mysession.password = ((object)sessiondata_json["password"]).ToString();
-                        _mysession.memberid = ((object)sessiondata_json["memberid"]).ToString();
-                        _mysession.name = ((object)sessiondata_json["name"]).ToString();
-                        _mysession.email = ((object)sessiondata_json["email"]).ToString();
+                        _mysession.userid = sessiondata_json["userid"].ToString();
+                        _mysession.password = sessiondata_json["password"].ToString();
+                        _mysession.memberid = sessiondata_json["memberid"].ToString();
+                        _mysession.name = sessiondata_json["name"].ToString();
+                        _mysession.email = sessiondata_json["email"].ToString();
 
                         // Request body holds the credentials, the device IP, "longitude,latitude"
                         // and the company id.
@@ -95,10 +95,10 @@ namespace App2
                         // An empty reply sends the user to Login.
                         if (result != "")
                         {
-                            JObject ob1 = JObject.Parse(result);
-                            if (((object)ob1["status"]).ToString() == "1")
+                            JObject joresponse = JObject.Parse(result);
+                            if (joresponse["status"].ToString() == "1")
                             {
-                                if ((object)ob1["data"] != null)
+                                if (joresponse["data"] != null)
                                 {
                                     var auth_savedsession = new { userid = _mysession.userid, password = _mysession.password, memberid = _mysession.memberid, name = _mysession.name, email = _mysession.email };
                                     // After a successful sign-in, the saved session is rewritten
@@ -106,39 +106,39 @@ namespace App2
                                     await SecureStorage.SetAsync("oauth_Login", JsonConvert.SerializeObject(auth_savedsession));
                                     // The returned data is URL-encoded and appended to the company
                                     // start URL. For example, "a b" is appended as "a+b".
-                                    string lstrurl = _mysession.starturl + HttpUtility.UrlEncode(((object)ob1["data"]).ToString());
+                                    string lstrurl = _mysession.starturl + HttpUtility.UrlEncode(joresponse["data"].ToString());
 
                                     // Both starturl and Curenturl hold the full URL that cyWeb
                                     // opens.
                                     _mysession.starturl = lstrurl;
                                     _mysession.Curenturl = lstrurl;
-                                    Application.Current.MainPage = (new cyWeb(_mysession));
+                                    Application.Current.MainPage = new cyWeb(_mysession);
                                 }
                             }
                             else
                             {
-                                Application.Current.MainPage = (new Login(_mysession));
+                                Application.Current.MainPage = new Login(_mysession);
                             }
                         }
                         else
                         {
-                            Application.Current.MainPage = (new Login(_mysession));
+                            Application.Current.MainPage = new Login(_mysession);
                         }
                         
                     }
                      else
                     {
-                        Application.Current.MainPage = (new Login(_mysession));
+                        Application.Current.MainPage = new Login(_mysession);
                     }
                 }
                 catch (System.Exception ex)
                 {
-                    Application.Current.MainPage = (new Login(_mysession));
+                    Application.Current.MainPage = new Login(_mysession);
                 }
             }
             else
             {
-                Application.Current.MainPage = (new Login(_mysession));
+                Application.Current.MainPage = new Login(_mysession);
             }
 
          }
