@@ -36,9 +36,9 @@ namespace App2
             _mysession = dataService;
 
             // A new cyWeb opens wherever Curenturl points.
-            Logind(_mysession.Curenturl);
+            LoadUrl(_mysession.Curenturl);
         }
-        private async void Logind(string url)
+        private async void LoadUrl(string url)
         {
             try
             {
@@ -60,43 +60,43 @@ namespace App2
             // MainPage is replaced, so URLs loading during teardown trigger nothing.
             if (flag == 0)
             {
-                var _t1 = e.Url;
-                var _domain = GetDomains(_t1);
+                var url = e.Url;
+                GetDomains(url);
 
                 // Clears the stored login and returns before Curenturl is updated, so the logout
                 // URL is never recorded.
-                if (_t1.ToLower().Contains("root/logout.aspx") || _t1.ToLower().Contains("root/newlogin.aspx"))
+                if (url.ToLower().Contains("root/logout.aspx") || url.ToLower().Contains("root/newlogin.aspx"))
                 {
                     SecureStorage.SetAsync("oauth_Login", "");
                     flag = 1;
                     Application.Current.MainPage = new NavigationPage(new MainPage());
                     return;
                 }
-                else if (_t1.ToLower().Contains("/root/memberlogin.aspx") || _t1.ToLower().Contains("root/member/aeps_registration2.aspx"))
+                else if (url.ToLower().Contains("/root/memberlogin.aspx") || url.ToLower().Contains("root/member/aeps_registration2.aspx"))
                 {
-                    Logind(_mysession.starturl);
+                    LoadUrl(_mysession.starturl);
                 }
-                else if (_t1.ToLower().Contains("root/receiptprint.aspx?e="))
+                else if (url.ToLower().Contains("root/receiptprint.aspx?e="))
                 {
                     // Cancelled so the receipt opens outside the app, where it can be printed.
                     e.Cancel = true;
                     Task.Run(async () => await Launcher.OpenAsync(e.Url));
                 }
-                else if (_t1.ToLower().EndsWith("/root/member/aeps.aspx"))
+                else if (url.ToLower().EndsWith("/root/member/aeps.aspx"))
                 {
                     Application.Current.MainPage = new AEPSKYC(_mysession);
                     return;
                 }
-                else if (_t1.ToLower().Contains("scan_qr_pay.aspx?app=open"))
+                else if (url.ToLower().Contains("scan_qr_pay.aspx?app=open"))
                 {
                     Application.Current.MainPage = new QRScanner(_mysession);
                 }
-                else if (_t1.ToLower().Contains("cyrusrecharge.in/api/panuti2.aspx?") || _t1.ToLower().Contains("api.paysprint.in/pan-redirect") || _t1.ToLower().Contains("myutiitsl.com/"))
+                else if (url.ToLower().Contains("cyrusrecharge.in/api/panuti2.aspx?") || url.ToLower().Contains("api.paysprint.in/pan-redirect") || url.ToLower().Contains("myutiitsl.com/"))
                 {
                 }
-                else if(_t1.ToLower().StartsWith("whatsapp://") || _t1.ToLower().StartsWith("intent://") || _t1.ToLower().StartsWith("upi://") || _t1.ToLower().StartsWith("paytm://") || 
-                    _t1.ToLower().StartsWith("tez://") || _t1.ToLower().StartsWith("sms:") || _t1.ToLower().StartsWith("mailto:") || _t1.ToLower().StartsWith("tel:") || 
-                    _t1.ToLower().StartsWith("phonepay://"))
+                else if(url.ToLower().StartsWith("whatsapp://") || url.ToLower().StartsWith("intent://") || url.ToLower().StartsWith("upi://") || url.ToLower().StartsWith("paytm://") || 
+                    url.ToLower().StartsWith("tez://") || url.ToLower().StartsWith("sms:") || url.ToLower().StartsWith("mailto:") || url.ToLower().StartsWith("tel:") || 
+                    url.ToLower().StartsWith("phonepay://"))
                 {
                     try
                     {
@@ -111,7 +111,7 @@ namespace App2
                 // Every URL that gets past the logout and AEPS branches is recorded, even those
                 // cancelled and handed to the device. OnBackButtonPressed and the next cyWeb rely on
                 // this value.
-                _mysession.Curenturl = _t1;
+                _mysession.Curenturl = url;
             }
         }
 
@@ -139,33 +139,33 @@ namespace App2
                 // The WebView has no history left, so the last recorded URL picks the target. For
                 // example, scan_qr_pay app=close leads to app=apppage, then to services.aspx, then
                 // to a fresh services page.
-                var _bc_url = _mysession.Curenturl.ToLower();
-                if (_bc_url.ToLower().Contains("root/member/forgotpassword.aspx"))
+                var backurl = _mysession.Curenturl.ToLower();
+                if (backurl.Contains("root/member/forgotpassword.aspx"))
                 {
                     flag = 1;
                     Application.Current.MainPage = new NavigationPage(new MainPage());
                     return true;
                 }
-                else if (_bc_url.ToLower().Contains(_mysession.baseurl.ToLower() + "/registration.aspx"))
+                else if (backurl.Contains(_mysession.baseurl.ToLower() + "/registration.aspx"))
                 {
                     flag = 1;
                     Application.Current.MainPage = new NavigationPage(new MainPage());
                     return true;
                 }
-                else if (_bc_url.ToLower().Contains("root/member/services.aspx"))
+                else if (backurl.Contains("root/member/services.aspx"))
                 {
                     flag = 1;
                     Application.Current.MainPage = new NavigationPage(new cyWeb(_mysession));
                     return true;
                 }
-                else if (_bc_url.ToLower().Contains("root/member/scan_qr_pay.aspx?app=close"))
+                else if (backurl.Contains("root/member/scan_qr_pay.aspx?app=close"))
                 {
                     flag = 1;
                     _mysession.Curenturl = _mysession.baseurl + "/root/member/scan_qr_pay.aspx?app=apppage";
                     Application.Current.MainPage = new NavigationPage(new cyWeb(_mysession));
                     return true;
                 }
-                else if (_bc_url.ToLower().Contains("root/member/scan_qr_pay.aspx?app=apppage"))
+                else if (backurl.Contains("root/member/scan_qr_pay.aspx?app=apppage"))
                 {
                     flag = 1;
                     _mysession.Curenturl = _mysession.baseurl + "/root/member/services.aspx";
