@@ -428,7 +428,7 @@ namespace App2
                      _mysession.memberid,
                      _mysession.name,
                      _mysession.baseurl,
-                     _mysession.compnayLogo
+                     _mysession.companyLogo
                     )
                 );
                 jsondata = Base64Encode(jsondata);

@@ -107,9 +107,7 @@ public static class APIController
 
             StringContent dataposted = new StringContent(data, Encoding.UTF8, "application/json");
 
-            HttpResponseMessage httpResponseMessage = null;
-
-            httpResponseMessage = await httpClient.PostAsync(apiUri, dataposted);
+            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(apiUri, dataposted);
 
 
             
@@ -265,7 +263,7 @@ public class MySession
     string _memberid;
     string _email;
     string _name;
-    string _Cuurenturl;
+    string _curenturl;
     public string userid
     {
         set { _userid = value; }
@@ -301,7 +299,7 @@ public class MySession
         set { _starturl = value; }
         get { return _starturl; }
     }
-    public string compnayLogo
+    public string companyLogo
     {
         set { _companylogo = value; }
         get { return _companylogo; }
@@ -323,8 +321,8 @@ public class MySession
     }
     public string Curenturl
     {
-        set { _Cuurenturl = value; }
-        get { return _Cuurenturl; }
+        set { _curenturl = value; }
+        get { return _curenturl; }
     }
     /// <summary>
     /// Every GET in APIController is built from this field, and LoadCompany also sends it as the

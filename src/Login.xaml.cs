@@ -24,7 +24,7 @@ namespace App2
         }
         private void LoadCompany()
         {
-            imglogo.Source = _mysession.compnayLogo;
+            imglogo.Source = _mysession.companyLogo;
         }
         protected async void Button_Clicked(object sender, EventArgs e)
         {
@@ -180,15 +180,13 @@ namespace App2
 
         private void btnforgotpassword_Clicked(object sender, EventArgs e)
         {
-            var curenturl = _mysession.baseurl + "/root/Member/ForgotPassword.aspx";
-            _mysession.Curenturl = curenturl;
+            _mysession.Curenturl = _mysession.baseurl + "/root/Member/ForgotPassword.aspx";
             Application.Current.MainPage = new cyWeb(_mysession);
         }
 
         private void btnnewregistration_Clicked(object sender, EventArgs e)
         {
-            var curenturl = _mysession.baseurl + "/registration.aspx";
-            _mysession.Curenturl = curenturl;
+            _mysession.Curenturl = _mysession.baseurl + "/registration.aspx";
             Application.Current.MainPage = new cyWeb(_mysession);
         }
 

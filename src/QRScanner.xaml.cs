@@ -118,21 +118,21 @@ namespace App2
         /// </summary>
         public async Task<string> Decode(string filePath)
         {
-            string retunrval = "";
+            string returnval = "";
 
-            Android.Graphics.Bitmap TestImage = Android.Graphics.BitmapFactory.DecodeFile(filePath);
+            Android.Graphics.Bitmap bitmap = Android.Graphics.BitmapFactory.DecodeFile(filePath);
 
 
-            var luminanceSource = new RGBLuminanceSource(await GetRgbBytes(TestImage), TestImage.Width,
-                        TestImage.Height);
+            var luminanceSource = new RGBLuminanceSource(await GetRgbBytes(bitmap), bitmap.Width,
+                        bitmap.Height);
 
             var binaryBitmap = new BinaryBitmap(new HybridBinarizer(luminanceSource));
             var result = new MultiFormatReader().decode(binaryBitmap);
             if (result != null)
             {
-                retunrval = result.Text;
+                returnval = result.Text;
             }
-            return retunrval;
+            return returnval;
         }
 
         /// <summary>
