@@ -48,16 +48,16 @@ namespace App2
                     txtmemberid.Text = _mysession.memberid;
                     var aepskyc = new checkforAEPSkyc(apiid, merchantkey, "AEPS", _mysession.baseurl + "/root/member/aeps.aspx?isapp=true", _mysession.memberid, longlat[1], longlat[0]);
                     string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(aepskyc));
-                    var joresponse = JObject.Parse(responsetext);
-                    if (joresponse["statuscode"].ToString() == "TXN")
+                    var jobb = JObject.Parse(responsetext);
+                    if (jobb["statuscode"].ToString() == "TXN")
                     {
-                        var msg = joresponse["data"]["statusmessage"].ToString();
-                        var status = joresponse["data"]["status"].ToString();
+                        var msg = jobb["data"]["statusmessage"].ToString();
+                        var status = jobb["data"]["status"].ToString();
                         if (status =="0")
                         {
                             await DisplayAlert("Alert", msg, "OK");
                             _webview.IsVisible = true;
-                            var url = joresponse["data"]["Redirect_Url"].ToString();
+                            var url = jobb["data"]["Redirect_Url"].ToString();
                             try
                             {
                                 _webview.Source = url;
@@ -85,11 +85,11 @@ namespace App2
                             lblKYCStatus2.Text = "KYC Status: " + msg;
                         }
                     }
-                    if (joresponse["statuscode"].ToString() == "ERR")
+                    if (jobb["statuscode"].ToString() == "ERR")
                     {
-                        if (joresponse["data"] != null)
+                        if (jobb["data"] != null)
                         {
-                            await DisplayAlert("Alert",joresponse["data"].ToString(), "OK");
+                            await DisplayAlert("Alert",jobb["data"].ToString(), "OK");
                             return;
                         }
                     }
@@ -159,18 +159,18 @@ namespace App2
                     var longlat = _mysession.longlat.Split(',');
                     var jsondata = new Sendotpkyc(apiid, merchantkey, "SENDOTP", _mysession.memberid, longlat[1], longlat[0]);
                     string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(jsondata));
-                    var joresponse = JObject.Parse(responsetext);
-                    if (joresponse["statuscode"].ToString() == "TXN")
+                    var jobb = JObject.Parse(responsetext);
+                    if (jobb["statuscode"].ToString() == "TXN")
                     {
-                        if (joresponse["data"] != null)
+                        if (jobb["data"] != null)
                         {
-                             var status = Convert.ToBoolean(joresponse["data"]["status"].ToString());
+                             var status = Convert.ToBoolean(jobb["data"]["status"].ToString());
                             if (status)
                             {
-                                if(joresponse["data"]["data"] != null)
+                                if(jobb["data"]["data"] != null)
                                 {
-                                    var primaryKeyId = joresponse["data"]["data"]["primaryKeyId"].ToString();
-                                    var encodeFPTxnId = joresponse["data"]["data"]["encodeFPTxnId"].ToString();
+                                    var primaryKeyId = jobb["data"]["data"]["primaryKeyId"].ToString();
+                                    var encodeFPTxnId = jobb["data"]["data"]["encodeFPTxnId"].ToString();
                                     lblencodeFPTxnId.Text = encodeFPTxnId;
                                     lblprimaryKeyId.Text = primaryKeyId;
                                     frmKYCSENDOTP.IsVisible = btnSendOTP.IsVisible = btnReSendOTP.IsVisible = false;
@@ -185,7 +185,7 @@ namespace App2
                             }
                             else
                             {
-                                await DisplayAlert("Alert", joresponse["data"]["message"].ToString(), "OK");
+                                await DisplayAlert("Alert", jobb["data"]["message"].ToString(), "OK");
                             }
                         }
                         else
@@ -193,11 +193,11 @@ namespace App2
                             await DisplayAlert("Alert", "Something went wrong in Send otp", "OK");
                         }
                     }
-                    if (joresponse["statuscode"].ToString() =="ERR")
+                    if (jobb["statuscode"].ToString() =="ERR")
                     {
-                        if (joresponse["data"] != null)
+                        if (jobb["data"] != null)
                         {
-                            await DisplayAlert("Alert",joresponse["data"]["message"].ToString(), "OK");
+                            await DisplayAlert("Alert",jobb["data"]["message"].ToString(), "OK");
                         }
                     }
                 }catch(Exception ex)
@@ -217,18 +217,18 @@ namespace App2
                 var longlat = _mysession.longlat.Split(',');
                 var jsondata = new Resendotpkyc(apiid, merchantkey, "RESENDOTP", _mysession.memberid, longlat[1], longlat[0],lblprimaryKeyId.Text,lblencodeFPTxnId.Text);
                 string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(jsondata));
-                var joresponse = JObject.Parse(responsetext);
-                if (joresponse["statuscode"].ToString() == "TXN")
+                var jobb = JObject.Parse(responsetext);
+                if (jobb["statuscode"].ToString() == "TXN")
                 {
-                    if (joresponse["data"] != null)
+                    if (jobb["data"] != null)
                     {
-                        var status = Convert.ToBoolean(joresponse["data"]["status"].ToString());
+                        var status = Convert.ToBoolean(jobb["data"]["status"].ToString());
                         if (status)
                         {
-                            if (joresponse["data"]["data"] != null)
+                            if (jobb["data"]["data"] != null)
                             {
-                                var primaryKeyId = joresponse["data"]["data"]["primaryKeyId"].ToString();
-                                var encodeFPTxnId = joresponse["data"]["data"]["encodeFPTxnId"].ToString();
+                                var primaryKeyId = jobb["data"]["data"]["primaryKeyId"].ToString();
+                                var encodeFPTxnId = jobb["data"]["data"]["encodeFPTxnId"].ToString();
                                 lblencodeFPTxnId.Text = encodeFPTxnId;
                                 lblprimaryKeyId.Text = primaryKeyId;
                                 btnReSendOTP.IsVisible = false;
@@ -237,7 +237,7 @@ namespace App2
                         }
                         else
                         {
-                            await DisplayAlert("Alert", joresponse["data"]["message"].ToString(), "OK");
+                            await DisplayAlert("Alert", jobb["data"]["message"].ToString(), "OK");
                         }
                     }
                     else
@@ -245,11 +245,11 @@ namespace App2
                         await DisplayAlert("Alert", "Something went wrong in Send otp", "OK");
                     }
                 }
-                if (joresponse["statuscode"].ToString() == "ERR")
+                if (jobb["statuscode"].ToString() == "ERR")
                 {
-                    if (joresponse["data"] != null)
+                    if (jobb["data"] != null)
                     {
-                        await DisplayAlert("Alert",joresponse["data"]["message"].ToString(), "OK");
+                        await DisplayAlert("Alert",jobb["data"]["message"].ToString(), "OK");
                     }
                 }
             }catch(Exception ex)
@@ -267,25 +267,25 @@ namespace App2
                     var longlat = _mysession.longlat.Split(',');
                     var jsondata = new Submitotpkyc(apiid, merchantkey, "SUBMITOTP", _mysession.memberid, longlat[1], longlat[0], lblprimaryKeyId.Text, lblencodeFPTxnId.Text,txtOTP.Text);
                     string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(jsondata));
-                    var joresponse = JObject.Parse(responsetext);
-                    if (joresponse["statuscode"].ToString() == "TXN")
+                    var jobb = JObject.Parse(responsetext);
+                    if (jobb["statuscode"].ToString() == "TXN")
                     {
-                        if (joresponse["data"] != null)
+                        if (jobb["data"] != null)
                         {
-                            var status = Convert.ToBoolean(joresponse["data"]["status"].ToString());
+                            var status = Convert.ToBoolean(jobb["data"]["status"].ToString());
                             if (status)
                             {
-                                if (joresponse["data"]["data"] != null)
+                                if (jobb["data"]["data"] != null)
                                 {
-                                    var primaryKeyId = joresponse["data"]["data"]["primaryKeyId"].ToString();
-                                    var encodeFPTxnId = joresponse["data"]["data"]["encodeFPTxnId"].ToString();
+                                    var primaryKeyId = jobb["data"]["data"]["primaryKeyId"].ToString();
+                                    var encodeFPTxnId = jobb["data"]["data"]["encodeFPTxnId"].ToString();
                                     await DisplayAlert("Alert","Kindly do kyc via web only ", "OK");
                                     
                                 }
                             }
                             else
                             {
-                                await DisplayAlert("Alert", joresponse["data"]["message"].ToString(), "OK");
+                                await DisplayAlert("Alert", jobb["data"]["message"].ToString(), "OK");
                             }
                         }
                         else
@@ -293,11 +293,11 @@ namespace App2
                             await DisplayAlert("Alert", "Something went wrong in Send otp", "OK");
                         }
                     }
-                    if (joresponse["statuscode"].ToString() == "ERR")
+                    if (jobb["statuscode"].ToString() == "ERR")
                     {
-                        if (joresponse["data"] != null)
+                        if (jobb["data"] != null)
                         {
-                            await DisplayAlert("Alert",joresponse["data"]["message"].ToString(), "OK");
+                            await DisplayAlert("Alert",jobb["data"]["message"].ToString(), "OK");
                         }
                     }
                 }
@@ -388,14 +388,14 @@ namespace App2
         {
             var banklistaepskyc = new banklistaepskyc(apiid, merchantkey, "GETBANK");
             string responsetext = await APIController.CallAPI_POSTMethod(_mysession.aepsurl, JsonConvert.SerializeObject(banklistaepskyc));
-            var joresponse = JObject.Parse(responsetext);
-            if (joresponse["statuscode"].ToString() =="TXN")
+            var jobb = JObject.Parse(responsetext);
+            if (jobb["statuscode"].ToString() =="TXN")
             {
-                if(joresponse["data"] != null)
+                if(jobb["data"] != null)
                 {
-                    if (Convert.ToBoolean(joresponse["data"]["status"]))
+                    if (Convert.ToBoolean(jobb["data"]["status"]))
                     {
-                        var lstobj = joresponse["data"]["data"].ToObject<List<_bank_items>>();
+                        var lstobj = jobb["data"]["data"].ToObject<List<_bank_items>>();
                         banklist = new ObservableCollection<_bank_items>(lstobj);
                         cmbox.ItemsSource = banklist;
                     }
